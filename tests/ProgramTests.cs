@@ -23,7 +23,7 @@ namespace FFX_ver_inc.Tests
 
         private static string Run(params string[] args)
         {
-            var psi = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true };
+            ProcessStartInfo psi = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true };
             psi.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "FFX_ver_inc.dll"));
             foreach (string a in args) psi.ArgumentList.Add(a);
             using Process p = Process.Start(psi);
