@@ -23,8 +23,7 @@ namespace FFX_ver_inc
             try
             {
                 sf = new StreamWriter(path);
-                string data = "function getVersion() { return \"" + version + "\"; }";
-                sf.Write(data);
+                sf.Write("function getVersion() { return \"" + version + "\"; }");
                 return true;
             }
             catch(Exception e)
@@ -51,8 +50,7 @@ namespace FFX_ver_inc
             // tokens or a non-number throws. Example: "1.2.9" gives "1.2.10".
             uint lastCounter = uint.Parse(vtokens[2]);
             lastCounter++;
-            string retString = string.Format("{0}.{1}.{2}", vtokens[0], vtokens[1], lastCounter);
-            return retString;
+            return string.Format("{0}.{1}.{2}", vtokens[0], vtokens[1], lastCounter);
         }
         static void Main(string[] args)
         {
